@@ -26,8 +26,8 @@ namespace SwUpdateApp
             {
                 foreach (ManagementObject obj in comPortSearcher.Get())
                 {
-                    string caption = (obj["Caption"] == null) ? null : obj["Caption"].ToString();
-                    Match portName = Regex.Match(caption ?? string.Empty, @"\((COM\d+)\)");
+                    string caption = Convert.ToString(obj["Caption"]);
+                    Match portName = Regex.Match(caption, @"\((COM\d+)\)");
                     if (portName.Success)
                     {
                         COMPortInfo comPortInfo = new COMPortInfo();
