@@ -88,6 +88,9 @@ namespace SwUpdateApp
 
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
+                    // Not embedded here: left to the runtime's own search.
+                    if (stream == null)
+                        return null;
                     byte[] assemblyData = new byte[stream.Length];
                     stream.Read(assemblyData, 0, assemblyData.Length);
                     return Assembly.Load(assemblyData);
@@ -162,7 +165,7 @@ namespace SwUpdateApp
                 {
                     // Keeps the text after the first '='. For a reply "MODEL=PIO-9216" this gives
                     // "PIO-9216". With no '=', IndexOf gives -1, so the whole reply is kept.
-                    _detectedModelString = _detectedModelString.Substring(_detectedModelString.IndexOf('=') + 1);
+                    _detectedModelString = _detectedModelString.Substring(_detectedModelString.IndexOf('=') + 1).Trim();
                     textBoxModel.Text = _detectedModelString;
                 }
 
@@ -179,7 +182,7 @@ namespace SwUpdateApp
                 if (String.IsNullOrEmpty(_detectedSwVerString) == false)
                 {
                     _detectedSwVerString = _detectedSwVerString.Substring(_detectedSwVerString.IndexOf('=') + 1);
-                    _detectedModelString = _detectedModelString.Trim();
+                    _detectedSwVerString = _detectedSwVerString.Trim();
                     textBoxSwVer.Text = _detectedSwVerString;
                 }
 
@@ -226,9 +229,9 @@ namespace SwUpdateApp
             int updateTrys = 0;
             bool updateSucessfull = false;
 
-            // Retries until one attempt succeeds or the attempt count passes _maxUpdateTrys. Each
+            // Retries until one attempt succeeds or the attempt count reaches _maxUpdateTrys. Each
             // attempt re-establishes bootloader mode when needed.
-            while ((updateTrys <= _maxUpdateTrys) && (_updateSucessfull == false))
+            while ((updateTrys < _maxUpdateTrys) && (_updateSucessfull == false))
             {
                 updateTrys++;
 
@@ -496,9 +499,9 @@ namespace SwUpdateApp
                 sb.AppendLine(ex.Message);
                 sb.AppendLine("Press OK to exit application.");
                 MessageBox.Show(sb.ToString(), "Communication Error", MessageBoxButtons.OK);
-                // Application.Exit does not stop this method. Execution continues and the caller
-                // gets null back, which the scan treats as "no value".
-                Application.Exit();
+                // Ends the process here, with the update's failure code, so that no caller goes on
+                // without the instrument.
+                Environment.Exit(-1);
             }
         }
         private string sendCommandAndReadResponse(string command, System.IO.Ports.SerialPort instrumentComPort)
@@ -509,17 +512,17 @@ namespace SwUpdateApp
             {
                 instrumentComPort.Write(command);
                 // ReadTo consumes the ':' terminator and returns only the text before it. A
-                // missing terminator ends the read after ReadTimeout.
+                // missing terminator ends the read after ReadTimeout with a TimeoutException.
                 returnString = instrumentComPort.ReadTo(":");
             }
-            catch (System.IO.IOException ex)
+            catch (System.Exception ex) when (ex is System.IO.IOException || ex is TimeoutException)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Unable to communicate with instrument.");
                 sb.AppendLine(ex.Message);
                 sb.AppendLine("Press OK to exit application.");
                 MessageBox.Show(sb.ToString(), "Communication Error", MessageBoxButtons.OK);
-                Application.Exit();
+                Environment.Exit(-1);
             }
             return returnString;
         }

@@ -293,6 +293,9 @@ namespace SwUpdateApp
             int recCount = 0;
 
             status = _hexFileParser.OpenHexFile(fileName);
+            // Nothing to write: the flash is left as it is.
+            if (status == false)
+                return status;
 
             // Packets hold up to 11 records, so the bar is scaled to about 90% of records/10. For
             // example, 1000 records gives 100, then 90, against about 91 packets.
@@ -331,7 +334,6 @@ namespace SwUpdateApp
                     break;
             }
             byte[] rdBuff = new byte[65];
-            status = true;
             _fileDownloadComplete = false;
             if (status == true)
             {

@@ -67,7 +67,7 @@ def application_mode(args):
                 os.close(slave)
                 time.sleep(2)
                 return
-            if command in replies:
+            if command in replies and not args.silent:
                 os.write(master, (replies[command] + ':').encode())
 
 
@@ -133,6 +133,7 @@ def handle(frame, args):
     with memory_lock:
         if command in (ERASE_FLASH, ERASE_DSP_FLASH):
             memory[name] = []
+            print('erased %s' % name, flush=True)
             return bytes([command])
         records = []
         while data:
@@ -166,6 +167,7 @@ def main():
     parser.add_argument('--serial', default='0001')
     parser.add_argument('--swver', default='1.06')
     parser.add_argument('--port', default='COM7')
+    parser.add_argument('--silent', action='store_true', help='answer no command in application mode')
     parser.add_argument('--bootloader', action='store_true', help='start in bootloader mode')
     parser.add_argument('--version', default='1.2', help='bootloader version, major.minor')
     args = parser.parse_args()

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Xunit;
@@ -65,16 +66,16 @@ namespace SwUpdateApp.Tests
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool DownloadSystemImage()
+        private static bool DownloadToSystemFlash(string fileName)
         {
             UsbBootloader bootloader = new UsbBootloader(0x04D8, 0x003C);
-            return bootloader.DownloadHexFile(SystemImage, UsbBootloader.PeregrineMemory.PIC_FLASH, new ProgressBar(), new TextBox());
+            return bootloader.DownloadHexFile(fileName, UsbBootloader.PeregrineMemory.PIC_FLASH, new ProgressBar(), new TextBox());
         }
 
         [Fact]
         public void ScanShowsModelSerialNumberAndVersionOfInstrumentInApplicationMode()
         {
-            using (new Instrument("--model PIO-9216 --serial SN-4711 --swver 1.05"))
+            using (new Instrument("--model PIO-9216 --serial SN-4711 --swver \"1.05 \""))
             using (MainForm form = new MainForm())
             {
                 Assert.Equal("PIO-9216", Find(form, "textBoxModel").Text);
@@ -97,6 +98,8 @@ namespace SwUpdateApp.Tests
                 Assert.Equal("Connected to instrument, ready to update.", Find(form, "textBoxStatus").Text);
                 Assert.True(Find(form, "buttonUpdateInstrument").Enabled);
                 Assert.Equal("16.4", ReadBootloaderVersion());
+                // A name that is not embedded is left to the runtime's own search.
+                Assert.Throws<FileNotFoundException>(() => Assembly.Load("NoSuchAssembly"));
             }
         }
 
@@ -106,12 +109,28 @@ namespace SwUpdateApp.Tests
             using (Instrument instrument = new Instrument("--bootloader"))
             using (new MainForm())
             {
-                Assert.True(DownloadSystemImage());
+                // An image that cannot be opened leaves the flash unerased.
+                Assert.False(DownloadToSystemFlash("SwUpdateApp.SystemFirmwareImages.PIO9216.PIO9216SystemFirmware_v1_06.hex"));
+                Assert.True(DownloadToSystemFlash(SystemImage));
+                Assert.Equal("erased system", instrument.ReadLine());
                 Assert.Equal("received-system.hex: 37 records", instrument.ReadLine());
                 using (StreamReader image = new StreamReader(typeof(MainForm).Assembly.GetManifestResourceStream(SystemImage)))
                 {
                     Assert.Equal(image.ReadToEnd(), File.ReadAllText("received-system.hex"));
                 }
+            }
+        }
+
+        [Fact]
+        public void ScanOfAnInstrumentThatDoesNotAnswerEndsTheProgramAfterItsMessage()
+        {
+            using (new Instrument("--silent"))
+            using (Process program = Process.Start("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SwUpdateApp.exe") + "\""))
+            {
+                // Return presses OK on the message once it shows.
+                for (int presses = 0; presses < 20 && program.WaitForExit(500) == false; presses++)
+                    Process.Start("xdotool", "key Return").WaitForExit();
+                Assert.Equal(255, program.ExitCode);    // -1, as an exit status here
             }
         }
 
