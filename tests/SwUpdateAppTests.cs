@@ -51,6 +51,7 @@ namespace SwUpdateApp.Tests
     public class SwUpdateAppTests
     {
         private const string SystemImage = "SwUpdateApp.SystemFirmwareImages.PIO9216.PIO9216SystemFirmware_v1_07.hex";
+        private const string NotEmbeddedImage = "SwUpdateApp.SystemFirmwareImages.PIO9216.PIO9216SystemFirmware_v1_06.hex";
 
         private static Control Find(Form form, string name)
         {
@@ -110,7 +111,7 @@ namespace SwUpdateApp.Tests
             using (new MainForm())
             {
                 // An image that cannot be opened leaves the flash unerased.
-                Assert.False(DownloadToSystemFlash("SwUpdateApp.SystemFirmwareImages.PIO9216.PIO9216SystemFirmware_v1_06.hex"));
+                Assert.False(DownloadToSystemFlash(NotEmbeddedImage));
                 Assert.True(DownloadToSystemFlash(SystemImage));
                 Assert.Equal("erased system", instrument.ReadLine());
                 Assert.Equal("received-system.hex: 37 records", instrument.ReadLine());
@@ -179,7 +180,7 @@ namespace SwUpdateApp.Tests
             HexFileParser parser = new HexFileParser();
             byte[] data = new byte[100];
             bool eof;
-            Assert.False(parser.OpenHexFile("SwUpdateApp.SystemFirmwareImages.PIO9216.PIO9216SystemFirmware_v1_06.hex"));
+            Assert.False(parser.OpenHexFile(NotEmbeddedImage));
             Assert.Equal(0, parser.GetNumRecords());
             Assert.Equal(0, parser.GetNextHexRecord(ref data, 21, out eof));
             Assert.False(eof);
