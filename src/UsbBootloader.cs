@@ -80,7 +80,7 @@ namespace SwUpdateApp
         //Method called by the GUI to send a command to the new pic.
         public bool SendCommand(UsbBootloaderCommand cmd, int Retries, int DelayInMs)
         {
-            int rc;
+            int crc;
             int BufIdx = 0;
             bool eof;
             byte[] data = null;
@@ -146,9 +146,9 @@ namespace SwUpdateApp
             }
             // The CRC covers the command byte and all data and is appended low byte first. For
             // example, 0x1234 goes out as 0x34 then 0x12.
-            rc = (int)CRC.CalculateCrc(_Buff, BufIdx);
-            _Buff[BufIdx++] = (byte)rc;
-            _Buff[BufIdx++] = (byte)(rc >> 8);
+            crc = CRC.CalculateCrc(_Buff, BufIdx);
+            _Buff[BufIdx++] = (byte)crc;
+            _Buff[BufIdx++] = (byte)(crc >> 8);
 
             // Any payload or CRC byte equal to SOH, EOT or DLE is preceded by DLE. For example,
             // 0x10 is sent as 0x10 0x10, so only unescaped SOH/EOT mark the frame edges.
@@ -183,7 +183,7 @@ namespace SwUpdateApp
         /// </summary>
         private bool BuildRxFrame(byte[] buff, int buffLen)
         {
-            bool frameStarted =  false;
+            bool escapeNext =  false;
             int  targetCrc;
             bool frameComplete = false;
             int idx = 0;
@@ -198,19 +198,19 @@ namespace SwUpdateApp
                 {
                     // An unescaped SOH starts a new frame and discards anything collected so far.
                     case SOH:
-                        if (frameStarted == true)
+                        if (escapeNext == true)
                         {
                             RxData[RxDataLen++] = buff[idx];
-                            frameStarted = false;
+                            escapeNext = false;
                         }
                         else
                             RxDataLen = 0;
                         break;
                     case EOT:
-                        if (frameStarted == true)
+                        if (escapeNext == true)
                         {
                             RxData[RxDataLen++] = buff[idx];
-                            frameStarted = false;
+                            escapeNext = false;
                         }
                         else if (RxDataLen > 1)
                         {
@@ -223,18 +223,18 @@ namespace SwUpdateApp
                         }
                         break;
                     case DLE:
-                        // frameStarted is set by DLE and means the next byte is stored literally.
-                        if (frameStarted == true)
+                        // An unescaped DLE makes the next byte literal.
+                        if (escapeNext == true)
                         {
                             RxData[RxDataLen++] = buff[idx];
-                            frameStarted = false;
+                            escapeNext = false;
                         }
                         else
-                            frameStarted = true;
+                            escapeNext = true;
                         break;
                     default:
                         RxData[RxDataLen++] = buff[idx];
-                        frameStarted = false;
+                        escapeNext = false;
                         break;
                 }
                 idx++;
