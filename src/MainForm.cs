@@ -430,30 +430,18 @@ namespace SwUpdateApp
         }
         private string getModelString (System.IO.Ports.SerialPort deviceSerialPort)
         {
-            string modelString = null;
-
             string modelCommand = "#40:";
-            modelString = sendCommandAndReadResponse(modelCommand, deviceSerialPort);
-
-            return modelString;
+            return sendCommandAndReadResponse(modelCommand, deviceSerialPort);
         }
         private string getSerialNumberString (System.IO.Ports.SerialPort deviceSerialPort)
         {
-            string serialNumberString = null;
-
             string serialCommand = "#60:";
-            serialNumberString = sendCommandAndReadResponse(serialCommand, deviceSerialPort);
-
-            return serialNumberString;
+            return sendCommandAndReadResponse(serialCommand, deviceSerialPort);
         }
         private string getSwVersionString(System.IO.Ports.SerialPort deviceSerialPort)
         {
-            string swVerString = null;
-
             string swVerCommand = "#20:";
-            swVerString = sendCommandAndReadResponse(swVerCommand, deviceSerialPort);
-
-            return swVerString;
+            return sendCommandAndReadResponse(swVerCommand, deviceSerialPort);
         }
         private void sendEnterBooloaderCommandToInstrument(System.IO.Ports.SerialPort deviceSerialPort)
         {

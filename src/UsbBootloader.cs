@@ -85,7 +85,6 @@ namespace SwUpdateApp
             bool eof;
             byte[] data = null;
             int len;
-            bool usbStatus;
             UInt32 totalRecordsToSnd = 10;
             int idx = 0;
 
@@ -124,7 +123,7 @@ namespace SwUpdateApp
                     }
                     if (data != null)
                         Array.Copy(data, 0, _Buff, BufIdx, len);
-                    BufIdx += (int)len;
+                    BufIdx += len;
 
                     // Packs up to 10 more records behind the first, so one packet carries at most
                     // 11 records.
@@ -138,7 +137,7 @@ namespace SwUpdateApp
                             _fileDownloadComplete = true ;
                         if (data != null)
                             Array.Copy(data, 0, _Buff, BufIdx, len);
-                        BufIdx += (int)len;
+                        BufIdx += len;
                     }
                     break;
                 default:
@@ -161,8 +160,7 @@ namespace SwUpdateApp
             }
             _TxPacket[idx++] = EOT;
 
-            usbStatus = _deviceUsbInterface.WriteUsbPacket(_TxPacket, idx);
-            return usbStatus;
+            return _deviceUsbInterface.WriteUsbPacket(_TxPacket, idx);
         }
 
         public void usbHidEventCatcher(Object sender, EventArgs e) { }
@@ -269,7 +267,6 @@ namespace SwUpdateApp
 
         public string  GetBootloaderVersion()
         {
-            string bootVersion;
             bool usbStatus = SendCommand(UsbBootloaderCommand.READ_BOOT_INFO, 10, 100);
             // Gives the device time to answer before a single report is read.
             System.Threading.Thread.Sleep(50);
@@ -283,8 +280,7 @@ namespace SwUpdateApp
                 }
             }
             // Reports the last stored values if no valid reply was parsed.
-            bootVersion = String.Format("{0}.{1}", _bootloaderMajorVer.ToString(), _bootloaderMinorVer.ToString());
-            return bootVersion;
+            return String.Format("{0}.{1}", _bootloaderMajorVer, _bootloaderMinorVer);
         }
 
         public bool DownloadHexFile(string fileName, PeregrineMemory targetMemory, ProgressBar progressBar, TextBox textBox)
