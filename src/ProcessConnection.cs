@@ -1,5 +1,3 @@
-// ProcessConnection.cs
-
 using System.Management;
 
 namespace SwUpdateApp
