@@ -85,7 +85,10 @@ def bootloader_mode(args):
 def receive(connection, length):
     data = b''
     while len(data) < length:
-        chunk = connection.recv(length - len(data))
+        try:
+            chunk = connection.recv(length - len(data))
+        except ConnectionResetError:
+            chunk = b''
         if not chunk:
             return None
         data += chunk
